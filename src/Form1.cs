@@ -244,7 +244,8 @@ namespace RPGWorldServer
             ServiceMetadataBehavior smd = new ServiceMetadataBehavior();
             // HTTP GET metadata needs an http base address in ListenOn.
             smd.HttpGetEnabled = true;
-            smd.MetadataExporter.PolicyVersion = PolicyVersion.Policy15;
+            // Mono's WCF has no MetadataExporter.PolicyVersion, so there the default policy stays.
+            try { SetPolicyVersion(smd); } catch (MissingMethodException) { }
             host.Description.Behaviors.Add(smd);
 
             //This makes the program create a background thread to host the server - Once this is done, you're off to the races, and the server is live and ready to accept connections
@@ -258,6 +259,11 @@ namespace RPGWorldServer
             btnTestConnection.Enabled = true;
 
             AddTextLogMessage("Listening on: " + ListenOn);
+        }
+
+        private static void SetPolicyVersion(ServiceMetadataBehavior smd)
+        {
+            smd.MetadataExporter.PolicyVersion = PolicyVersion.Policy15;
         }
 
         private void btnStopServer_Click(object sender, EventArgs e)
@@ -337,8 +343,16 @@ namespace RPGWorldServer
 
         private void btnLaunchManagementConsole_Click(object sender, EventArgs e)
         {
-            // The URL is opened through the shell, which uses the default browser.
-            System.Diagnostics.Process.Start(APIPath + "/Home/Login");
+            // The URL is opened through the shell, which uses the default browser. Mono cannot
+            // open a URL so, and there xdg-open does it.
+            try
+            {
+                System.Diagnostics.Process.Start(APIPath + "/Home/Login");
+            }
+            catch (System.ComponentModel.Win32Exception)
+            {
+                System.Diagnostics.Process.Start("xdg-open", APIPath + "/Home/Login");
+            }
         }
 
         private void btnClearLog_Click(object sender, EventArgs e)
