@@ -88,11 +88,11 @@ namespace RPGWorldServer
             var cancellationTokenSource = new System.Threading.CancellationTokenSource();
             var response = await client.ExecuteTaskAsync(request, cancellationTokenSource.Token);
 
-            if (response != null && response.ResponseStatus == ResponseStatus.Completed)
+            if (response != null && response.IsSuccessful)
             {
                 ZoneInstances result = JsonConvert.DeserializeObject<ZoneInstances>(response.Content);
 
-                if (result.success == false)
+                if (result.success == false || result.rows == null)
                 {
                     myForm.Invoke(new MethodInvoker(delegate
                     {
@@ -209,7 +209,7 @@ namespace RPGWorldServer
                 // This is a synchronous call, so the UI waits for the management service.
                 IRestResponse response = client.ExecuteAsPost(request, "POST");
 
-                if (response == null)
+                if (response == null || response.ResponseStatus != ResponseStatus.Completed)
                 {
                     AddTextLogMessage("Error starting server!  Cannot connect to the Login/Management server.  Check your configuration!");
                     return;
@@ -249,10 +249,18 @@ namespace RPGWorldServer
             host.Description.Behaviors.Add(smd);
 
             //This makes the program create a background thread to host the server - Once this is done, you're off to the races, and the server is live and ready to accept connections
-            System.Threading.Tasks.Task.Run(() => {
-                // The buttons and the log line below neither wait for Open nor see its exceptions.
-                host.Open();
-            });
+            try
+            {
+                // Waiting for Open lets a port in use or a missing right stop the start here.
+                System.Threading.Tasks.Task.Run(() => {
+                    host.Open();
+                }).Wait();
+            }
+            catch
+            {
+                AddTextLogMessage("Unknown error starting server!  Make sure you ran this program as administrator!");
+                return;
+            }
 
             btnStartServer.Enabled = false;
             btnStopServer.Enabled = true;
@@ -327,9 +335,9 @@ namespace RPGWorldServer
             restClient.ExecuteAsync(request, response =>
             {
 
-                // Only ResponseStatus.Error logs and re-enables the button. Any other outcome
+                // Only a transport error or a time-out logs and re-enables the button. An answer
                 // leaves it disabled until the server is stopped and started again.
-                if (response.ResponseStatus == ResponseStatus.Error)
+                if (response.ResponseStatus != ResponseStatus.Completed)
                 {
                     this.Invoke(new MethodInvoker(delegate
                     {
@@ -380,7 +388,7 @@ namespace RPGWorldServer
             var cancellationTokenSource = new System.Threading.CancellationTokenSource();
             var response = await client.ExecuteTaskAsync(request, cancellationTokenSource.Token);
 
-            if (response != null && response.ResponseStatus == ResponseStatus.Completed)
+            if (response != null && response.IsSuccessful)
             {
                 ZoneInstances result = JsonConvert.DeserializeObject<ZoneInstances>(response.Content);
 
@@ -408,7 +416,8 @@ namespace RPGWorldServer
 
                     foreach (ZoneInstance zoneInstance in result.rows)
                     {
-                        if (zoneInstance.Status == 1)
+                        // A zone launched by an earlier look stays Status 1 until it is marked ready.
+                        if (zoneInstance.Status == 1 && !myForm.ProcessList.ContainsKey(zoneInstance.MapInstanceID))
                         {
                             myForm.Invoke(new MethodInvoker(delegate
                             {
@@ -438,8 +447,6 @@ namespace RPGWorldServer
                             };
 
                             process.Start();
-                            // Add throws if this MapInstanceID is already tracked, which happens
-                            // only after the process has started.
                             myForm.ProcessList.Add(zoneInstance.MapInstanceID, process);
 
                             // This handler resumes on the UI thread after the await, so this call

@@ -143,6 +143,29 @@ namespace RPGWorldServer.Tests
         }
 
         [Fact]
+        public void StartServerWithNoManagementServerSaysItCannotConnect()
+        {
+            server.Dispose();
+
+            Click("btnStartServer");
+
+            Assert.Contains("Cannot connect to the Login/Management server", Text("textLogMessages"));
+            Assert.Null(form.host);
+        }
+
+        [Fact]
+        public void StartServerWithListenOnInUseDoesNotSayItIsListening()
+        {
+            using (new RecordingServer(ListenOn + "/"))
+            {
+                Click("btnStartServer");
+            }
+
+            Assert.DoesNotContain("Listening on", Text("textLogMessages"));
+            Assert.False(OnUI(() => form.Controls["btnStopServer"].Enabled));
+        }
+
+        [Fact]
         public void StartServerWithWorldServerIDZeroOpensNoHost()
         {
             worldServerID = 0;
@@ -157,16 +180,24 @@ namespace RPGWorldServer.Tests
         [Fact]
         public void LookForZonesLaunchesTheStatus1ZonesEachWithItsMapNameAsOneArgument()
         {
-            Dictionary<int, Process> processes = StartAndLaunch(
+            string rows =
                 "{\"MapInstanceID\": 1, \"MapName\": \"Dark Forest\", \"Port\": 7001, \"Status\": 1}," +
                 "{\"MapInstanceID\": 2, \"MapName\": \"Old \\\"Keep\\\"\", \"Port\": 7002, \"Status\": 1}," +
-                "{\"MapInstanceID\": 3, \"MapName\": \"Town\", \"Port\": 7003, \"Status\": 2}", 2);
+                "{\"MapInstanceID\": 3, \"MapName\": \"Town\", \"Port\": 7003, \"Status\": 2}";
+            Dictionary<int, Process> processes = StartAndLaunch(rows, 2);
 
             Assert.Equal(new[] { 1, 2 }, processes.Keys.OrderBy(id => id));
             WaitFor(() => server.Got("/RPGServer/SetMapInstanceReady/1 ") && server.Got("/RPGServer/SetMapInstanceReady/2 "));
             string log = Path.Combine(dir, "server.sh.log");
             WaitFor(() => File.Exists(log) && File.ReadAllLines(log).Length == 2);
             Assert.Equal(new[] { "[Old \"Keep\"][-port=7002]", "[Dark Forest][-port=7001]" }.OrderBy(line => line), File.ReadAllLines(log).OrderBy(line => line));
+
+            // Looked for again before the server has marked them ready: only the new zone starts.
+            zones = "{\"success\": true, \"rows\": [" + rows + ", {\"MapInstanceID\": 4, \"MapName\": \"Cave\", \"Port\": 7004, \"Status\": 1}]}";
+            Click("btnLookForZonesToLaunch");
+
+            WaitFor(() => File.ReadAllLines(log).Length == 3);
+            Assert.Equal(new[] { 1, 2, 4 }, OnUI(() => form.ProcessList.Keys.OrderBy(id => id).ToArray()));
         }
 
         [Fact]
@@ -179,14 +210,33 @@ namespace RPGWorldServer.Tests
                 "{\"MapInstanceID\": 1, \"MapName\": \"Forest\", \"Port\": 7001, \"Status\": 2, \"LastUpdateFromServer\": \"2026-01-01T00:00:00\", \"MinutesSinceLastUpdate\": 1}," +
                 "{\"MapInstanceID\": 2, \"MapName\": \"Town\", \"Port\": 7002, \"Status\": 2, \"LastUpdateFromServer\": \"2026-01-01T00:00:00\", \"MinutesSinceLastUpdate\": 0}]}";
 
-            typeof(Form1).GetMethod("OnHealthMonitoringEvent", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, new object[] { null, null });
+            RunHealthMonitoring();
 
-            WaitFor(() => Text("textLogMessages").Contains("Server Health Monitoring Complete"));
             Assert.True(processes[1].WaitForExit(5000));
             Assert.False(processes[2].HasExited);
             Assert.Equal(new[] { 2 }, OnUI(() => form.ProcessList.Keys.ToArray()));
             Assert.True(server.Got("/RPGServer/SetMapInstanceShutdown CustomerGUID=" + APIKey + "&MapInstanceID=1"));
             Assert.False(server.Got("/RPGServer/SetMapInstanceShutdown CustomerGUID=" + APIKey + "&MapInstanceID=2"));
+        }
+
+        [Fact]
+        public void HealthMonitoringCompletesOnAReplyWithNoRowsOrWithAnErrorStatus()
+        {
+            Click("btnStartServer");
+            zones = "{\"success\": true}";
+            RunHealthMonitoring();
+
+            server.StatusCode = 500;
+            zones = "<html>Server Error</html>";
+            RunHealthMonitoring();
+        }
+
+        /// <summary>Runs one health check as the timer does, and waits for it to complete.</summary>
+        void RunHealthMonitoring()
+        {
+            form.Invoke(new MethodInvoker(form.ClearLogMessages));
+            typeof(Form1).GetMethod("OnHealthMonitoringEvent", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, new object[] { null, null });
+            WaitFor(() => Text("textLogMessages").Contains("Server Health Monitoring Complete"));
         }
 
         [Fact]

@@ -9,13 +9,14 @@ namespace RPGWorldServer.Tests
 {
     /// <summary>
     /// Stands in for the management server: records each request as "path body" and answers
-    /// with what Answer gives for its path.
+    /// with StatusCode and what Answer gives for its path.
     /// </summary>
     class RecordingServer : IDisposable
     {
         readonly HttpListener listener = new HttpListener();
         readonly List<string> requests = new List<string>();
         public Func<string, string> Answer;
+        public int StatusCode = 200;
 
         public RecordingServer(string prefix)
         {
@@ -34,6 +35,7 @@ namespace RPGWorldServer.Tests
                     string path = context.Request.Url.AbsolutePath;
                     lock (requests) requests.Add(path + " " + new StreamReader(context.Request.InputStream).ReadToEnd());
                     byte[] answer = Encoding.UTF8.GetBytes(Answer(path));
+                    context.Response.StatusCode = StatusCode;
                     context.Response.OutputStream.Write(answer, 0, answer.Length);
                     context.Response.Close();
                 }
