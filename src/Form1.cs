@@ -313,7 +313,7 @@ namespace RPGWorldServer
             request.AddParameter("CustomerGUID", CustomerGUID);
 
             // The task is not awaited, so stopping never waits for or checks the shutdown call.
-            var response = client.ExecuteTaskAsync(request);
+            client.ExecuteTaskAsync(request);
 
         }
 
@@ -426,19 +426,17 @@ namespace RPGWorldServer
 
                             //We need to spawn a dedicated server and tell it to look up its zone!
 
-                            string FilePath = myForm.PathToDedicatedServer;
-                            string ArgumentList = myForm.ServerArguments;
                             // ServerArguments is a format string where {0} is the quoted map name
                             // and {1} is the port. A lone brace in the configured text throws
                             // FormatException here. The text is encoded to UTF-8 bytes and decoded
                             // with the system default code page before it is passed on.
-                            string completeArgumentList = Encoding.Default.GetString(Encoding.UTF8.GetBytes(String.Format(ArgumentList, QuoteArgument(zoneInstance.MapName), zoneInstance.Port)));
+                            string completeArgumentList = Encoding.Default.GetString(Encoding.UTF8.GetBytes(String.Format(myForm.ServerArguments, QuoteArgument(zoneInstance.MapName), zoneInstance.Port)));
 
                             Process process = new Process
                             {
                                 StartInfo = new ProcessStartInfo()
                                 {
-                                    FileName = FilePath,
+                                    FileName = myForm.PathToDedicatedServer,
                                     Arguments = completeArgumentList,
                                     UseShellExecute = false,
                                     RedirectStandardOutput = false,
